@@ -310,7 +310,7 @@ namespace Garmetec.License.File
             out int endErrorIndex)
         {
             EchLicSts rStatus =
-                LicInterop.ValidateEncodedStringFormat(encodeString, out startErrorIndex, out endErrorIndex);
+                (EchLicSts)LicInterop.ValidateEncodedStringFormat(encodeString, out startErrorIndex, out endErrorIndex);
             return (rStatus != EchLicSts.Good);
         }
 
