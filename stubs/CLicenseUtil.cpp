@@ -4,25 +4,31 @@
 #include <pugixml.hpp>
 
 #include <dlfcn.h>
+#include <sys/utsname.h>
 #include <unistd.h>
 
 #include <cstdint>
 #include <cstdlib>
 #include <cstring>
+#include <ctime>
 #include <filesystem>
+#include <fstream>
 #include <map>
 #include <memory>
 #include <mutex>
 #include <sstream>
 #include <string>
+#include <vector>
 
 namespace
 {
     // EchLicSts values that this library returns.
     enum Sts
     {
-        Good = 0, OpenFailed = 1, InvalidFormat = 2, MustBeLoaded = 13, AlreadyLoaded = 35,
-        InvalidHandle = 38, FailedToLoadSchema = 44
+        Good = 0, OpenFailed = 1, InvalidFormat = 2, NodeNotFound = 10, MustBeLoaded = 13,
+        CannotAccessHardwareProperties = 14, FailedToSaveFile = 15, UnexpectedLicenseType = 31,
+        InvalidExpiration = 33, AlreadyLoaded = 35, InvalidHandle = 38, InvalidDocumentType = 40,
+        FailedToLoadSchema = 44
     };
 
     // Guards the tables: finalizers close handles on another thread.
@@ -33,6 +39,11 @@ namespace
     // The order of a document's children, as LicenseSchema.xsd gives it.
     const char* const g_childOrder[] = {
         "Comment", "UserNotes", "Expiration", "RequestParam", "Feature", "MachineLock", "Signature" };
+
+    struct Lock
+    {
+        std::string category, name, value;
+    };
 
     std::string Utf8(const char16_t* s)
     {
@@ -208,6 +219,183 @@ namespace
             Child(root, name).text().set(Utf8(value).c_str());
         return sts;
     }
+
+    void SetAttribute(pugi::xml_node node, const char* name, const std::string& value)
+    {
+        pugi::xml_attribute attr = node.attribute(name);
+        (attr ? attr : node.append_attribute(name)).set_value(value.c_str());
+    }
+
+    std::unique_ptr<pugi::xml_document> NewDocument(const char* rootName, int type, unsigned schemaVersion,
+        const std::string& edition, const std::string& id, unsigned revision, const std::string& hostName)
+    {
+        auto doc = std::make_unique<pugi::xml_document>();
+        pugi::xml_node root = doc->append_child(rootName);
+        SetAttribute(root, "SchemaVersion", std::to_string(schemaVersion));
+        SetAttribute(root, "LicenseType", std::to_string(type));
+        SetAttribute(root, "ProductEdition", edition);
+        SetAttribute(root, "LicenseId", id);
+        SetAttribute(root, "Revision", std::to_string(revision));
+        SetAttribute(root, "HostName", hostName);
+        return doc;
+    }
+
+    // The checks before a document is created into *pH.
+    int CheckNew(int h, int type)
+    {
+        if (IsOpen(h))
+            return AlreadyLoaded;
+        return type < 0 || type > 3 ? UnexpectedLicenseType : Good;
+    }
+
+    std::string Trim(const std::string& s)
+    {
+        size_t first = s.find_first_not_of(" \t\r\n");
+        return first == std::string::npos ? "" : s.substr(first, s.find_last_not_of(" \t\r\n") - first + 1);
+    }
+
+    // This machine's locks, read at each call; one that can't be read is left out.
+    std::vector<Lock> MachineLocks()
+    {
+        std::vector<Lock> locks;
+        std::ifstream cpuinfo("/proc/cpuinfo");
+        std::string line, model;
+        while (model.empty() && std::getline(cpuinfo, line))
+            if (line.rfind("model name", 0) == 0 && line.find(':') != std::string::npos)
+                model = Trim(line.substr(line.find(':') + 1));
+        utsname system{};
+        if (model.empty() && uname(&system) == 0)
+            model = system.machine;
+        if (!model.empty())
+            locks.push_back({ "Cpu", "Model", model });
+        std::ifstream machineIdFile("/etc/machine-id");
+        std::string machineId;
+        std::getline(machineIdFile, machineId);
+        if (!Trim(machineId).empty())
+            locks.push_back({ "Os", "MachineId", Trim(machineId) });
+        return locks;
+    }
+
+    void AddLock(pugi::xml_node root, const Lock& lock)
+    {
+        pugi::xml_node e = AddChild(root, "MachineLock");
+        SetAttribute(e, "Category", lock.category);
+        SetAttribute(e, "Name", lock.name);
+        SetAttribute(e, "Value", lock.value);
+    }
+
+    // The entry of that name (and category, for a machine lock) among the root's tag children.
+    pugi::xml_node Entry(pugi::xml_node root, const char* tag, const std::string& category, const std::string& name)
+    {
+        bool isLock = std::strcmp(tag, "MachineLock") == 0;
+        for (pugi::xml_node e = root.child(tag); e; e = e.next_sibling(tag))
+            if (name == e.attribute("Name").as_string() && (!isLock || category == e.attribute("Category").as_string()))
+                return e;
+        return pugi::xml_node();
+    }
+
+    int SetEntry(int h, const char* tag, const char16_t* category, const char16_t* name, const char16_t* value)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        pugi::xml_node e = Entry(root, tag, Utf8(category), Utf8(name));
+        if (!e)
+        {
+            e = AddChild(root, tag);
+            if (std::strcmp(tag, "MachineLock") == 0)
+                SetAttribute(e, "Category", Utf8(category));
+            SetAttribute(e, "Name", Utf8(name));
+        }
+        SetAttribute(e, "Value", Utf8(value));
+        return Good;
+    }
+
+    int GetEntry(int h, const char* tag, const char16_t* category, const char16_t* name, char** pValue)
+    {
+        *pValue = nullptr;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        pugi::xml_node e = Entry(root, tag, Utf8(category), Utf8(name));
+        if (!e)
+            return NodeNotFound;
+        *pValue = Out(e.attribute("Value").as_string());
+        return Good;
+    }
+
+    // Gives the entry after the previous one, or the first where there is no previous name.
+    int GetNextEntry(int h, const char* tag, const char16_t* prevCategory, const char16_t* prevName,
+        char** pCategory, char** pName, char** pValue)
+    {
+        if (pCategory)
+            *pCategory = nullptr;
+        *pName = *pValue = nullptr;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        std::string category = Utf8(prevCategory), name = Utf8(prevName);
+        pugi::xml_node e = category.empty() && name.empty() ? root.child(tag)
+            : Entry(root, tag, category, name).next_sibling(tag);
+        if (!e)
+            return NodeNotFound;
+        if (pCategory)
+            *pCategory = Out(e.attribute("Category").as_string());
+        *pName = Out(e.attribute("Name").as_string());
+        *pValue = Out(e.attribute("Value").as_string());
+        return Good;
+    }
+
+    int Save(int h, const char* rootName, const char16_t* path)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        if (std::strcmp(root.name(), rootName) != 0)
+            return InvalidDocumentType;
+        return g_docs[h]->save_file(Utf8(path).c_str()) ? Good : FailedToSaveFile;
+    }
+
+    long Today()
+    {
+        return long(std::time(nullptr) / 86400);
+    }
+
+    // The day number of a date since 1970, and whether the date is in the calendar.
+    bool DayNumber(unsigned day, unsigned month, unsigned year, long& days)
+    {
+        std::tm t{};
+        t.tm_mday = int(day);
+        t.tm_mon = int(month) - 1;
+        t.tm_year = int(year) - 1900;
+        days = long(timegm(&t) / 86400);
+        return t.tm_mday == int(day) && t.tm_mon == int(month) - 1 && t.tm_year == int(year) - 1900;
+    }
+
+    int SetExpiration(int h, unsigned day, unsigned month, unsigned year)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        long days;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        if (!DayNumber(day, month, year, days))
+            return InvalidExpiration;
+        pugi::xml_node e = Child(root, "Expiration");
+        SetAttribute(e, "Day", std::to_string(day));
+        SetAttribute(e, "Month", std::to_string(month));
+        SetAttribute(e, "Year", std::to_string(year));
+        return Good;
+    }
 }
 
 extern "C"
@@ -339,5 +527,136 @@ extern "C"
     int SetUserNotes(int h, const char16_t* value)
     {
         return SetText(h, "UserNotes", value);
+    }
+
+    int CreateRequest(int type, const char16_t* edition, const char16_t* id, int* pH)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        unsigned schemaVersion = 0;
+        int sts = CheckNew(*pH, type);
+        if (sts == Good)
+            sts = InstalledSchemaVersion(schemaVersion);
+        if (sts != Good)
+            return sts;
+        std::vector<Lock> locks = MachineLocks();
+        if (locks.empty())
+            return CannotAccessHardwareProperties;
+        char hostName[256] = "";
+        gethostname(hostName, sizeof hostName - 1);
+        auto doc = NewDocument("Request", type, schemaVersion, Utf8(edition), Utf8(id), 0, hostName);
+        for (const Lock& l : locks)
+            AddLock(doc->document_element(), l);
+        return Store(std::move(doc), pH);
+    }
+
+    int CreateLicense(int hRequest, const char16_t* id, uint32_t revision, int* pH)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node request;
+        int sts = Find(hRequest, request);
+        if (sts != Good)
+            return sts;
+        if (std::strcmp(request.name(), "Request") != 0)
+            return InvalidDocumentType;
+        if (IsOpen(*pH))
+            return AlreadyLoaded;
+        auto doc = NewDocument("License", request.attribute("LicenseType").as_int(-1),
+            request.attribute("SchemaVersion").as_uint(), request.attribute("ProductEdition").as_string(),
+            Utf8(id), revision, request.attribute("HostName").as_string());
+        for (const char* tag : { "RequestParam", "Feature", "MachineLock" })
+            for (pugi::xml_node c = request.child(tag); c; c = c.next_sibling(tag))
+                doc->document_element().append_copy(c);
+        return Store(std::move(doc), pH);
+    }
+
+    int SaveRequest(int h, const char16_t* path)
+    {
+        return Save(h, "Request", path);
+    }
+
+    int SaveLicense(int h, const char16_t* path)
+    {
+        return Save(h, "License", path);
+    }
+
+    int SetRequestParam(int h, const char16_t* name, const char16_t* value)
+    {
+        return SetEntry(h, "RequestParam", nullptr, name, value);
+    }
+
+    int GetRequestParam(int h, const char16_t* name, char** pValue)
+    {
+        return GetEntry(h, "RequestParam", nullptr, name, pValue);
+    }
+
+    int GetNextRequestParam(int h, const char16_t* prevName, char** pName, char** pValue)
+    {
+        return GetNextEntry(h, "RequestParam", nullptr, prevName, nullptr, pName, pValue);
+    }
+
+    int SetFeature(int h, const char16_t* name, const char16_t* value)
+    {
+        return SetEntry(h, "Feature", nullptr, name, value);
+    }
+
+    int GetFeature(int h, const char16_t* name, char** pValue)
+    {
+        return GetEntry(h, "Feature", nullptr, name, pValue);
+    }
+
+    int GetNextFeature(int h, const char16_t* prevName, char** pName, char** pValue)
+    {
+        return GetNextEntry(h, "Feature", nullptr, prevName, nullptr, pName, pValue);
+    }
+
+    int SetMachineLock(int h, const char16_t* category, const char16_t* name, const char16_t* value)
+    {
+        return SetEntry(h, "MachineLock", category, name, value);
+    }
+
+    int GetMachineLock(int h, const char16_t* category, const char16_t* name, char** pValue)
+    {
+        return GetEntry(h, "MachineLock", category, name, pValue);
+    }
+
+    int GetNextMachineLock(int h, const char16_t* prevCategory, const char16_t* prevName,
+        char** pCategory, char** pName, char** pValue)
+    {
+        return GetNextEntry(h, "MachineLock", prevCategory, prevName, pCategory, pName, pValue);
+    }
+
+    int SetExpirationDate(int h, uint32_t day, uint32_t month, uint32_t year)
+    {
+        return SetExpiration(h, day, month, year);
+    }
+
+    int SetExpirationDateInDays(int h, uint32_t numberOfDaysFromNow)
+    {
+        std::time_t seconds = std::time_t(Today() + long(numberOfDaysFromNow)) * 86400;
+        std::tm t{};
+        gmtime_r(&seconds, &t);
+        return SetExpiration(h, unsigned(t.tm_mday), unsigned(t.tm_mon + 1), unsigned(t.tm_year + 1900));
+    }
+
+    int GetLicenseExpiration(int h, uint8_t* pExpires, uint8_t* pExpired, uint32_t* pFullDaysLeft,
+        uint32_t* pDay, uint32_t* pMonth, uint32_t* pYear)
+    {
+        *pExpires = *pExpired = 0;
+        *pFullDaysLeft = *pDay = *pMonth = *pYear = 0;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        pugi::xml_node e = root.child("Expiration");
+        if (sts != Good || !e)
+            return sts;
+        *pDay = e.attribute("Day").as_uint();
+        *pMonth = e.attribute("Month").as_uint();
+        *pYear = e.attribute("Year").as_uint();
+        long days = 0;
+        DayNumber(*pDay, *pMonth, *pYear, days);
+        *pExpires = 1;
+        *pExpired = days < Today() ? 1 : 0;
+        *pFullDaysLeft = days < Today() ? 0 : uint32_t(days - Today());
+        return Good;
     }
 }
