@@ -25,16 +25,23 @@ namespace
     // EchLicSts values that this library returns.
     enum Sts
     {
-        Good = 0, OpenFailed = 1, InvalidFormat = 2, NodeNotFound = 10, MustBeLoaded = 13,
-        CannotAccessHardwareProperties = 14, FailedToSaveFile = 15, UnexpectedLicenseType = 31,
-        InvalidExpiration = 33, AlreadyLoaded = 35, InvalidHandle = 38, InvalidDocumentType = 40,
-        FailedToLoadSchema = 44
+        Good = 0, OpenFailed = 1, InvalidFormat = 2, LicenseNotFound = 4, LicenseSignatureInvalid = 6,
+        MachineLockInvalid = 7, NodeNotFound = 10, MustBeLoaded = 13, CannotAccessHardwareProperties = 14,
+        FailedToSaveFile = 15, BadMachineLockCode = 24, BadLicensePath = 29, UnexpectedLicenseType = 31,
+        InvalidExpiration = 33, LicenseExpired = 34, AlreadyLoaded = 35, InvalidHandle = 38,
+        KeyNotInstalled = 39, InvalidDocumentType = 40, LicenseContentMismatch = 41, FailedToLoadSchema = 44,
+        ServerValidationFailed = 46
     };
 
     // Guards the tables: finalizers close handles on another thread.
     std::recursive_mutex g_mutex;
     std::map<int, std::unique_ptr<pugi::xml_document>> g_docs;
+    // Each enumerator's next license type to look at.
+    std::map<int, int> g_enumerators;
     int g_nextHandle = 1;
+
+    // The alphabet of manual machine lock codes: 0-9 and A-Z without I, L, O and U.
+    const char g_codeAlphabet[] = "0123456789ABCDEFGHJKMNPQRSTVWXYZ";
 
     // The order of a document's children, as LicenseSchema.xsd gives it.
     const char* const g_childOrder[] = {
@@ -84,6 +91,12 @@ namespace
     std::string SchemaPath()
     {
         return (LibraryFolder() / "LicenseSchema.xsd").string();
+    }
+
+    // The installed license of a type, in the store beside the library.
+    std::filesystem::path StorePath(int type)
+    {
+        return LibraryFolder() / "Licenses" / (std::to_string(type) + ".xml");
     }
 
     int InstalledSchemaVersion(unsigned& version)
@@ -396,6 +409,117 @@ namespace
         SetAttribute(e, "Year", std::to_string(year));
         return Good;
     }
+
+    std::vector<Lock> DocumentLocks(pugi::xml_node root)
+    {
+        std::vector<Lock> locks;
+        for (pugi::xml_node e = root.child("MachineLock"); e; e = e.next_sibling("MachineLock"))
+            locks.push_back({ e.attribute("Category").as_string(), e.attribute("Name").as_string(),
+                e.attribute("Value").as_string() });
+        return locks;
+    }
+
+    // The 64-bit FNV-1a hash of the lock values, as three groups of five alphabet characters.
+    std::string ManualCode(const std::vector<Lock>& locks)
+    {
+        uint64_t hash = 14695981039346656037ull;
+        for (const Lock& l : locks)
+            for (unsigned char c : l.value)
+                hash = (hash ^ c) * 1099511628211ull;
+        char digits[15];
+        for (int i = 14; i >= 0; --i, hash >>= 5)
+            digits[i] = g_codeAlphabet[hash & 31];
+        return std::string(digits, 5) + "-" + std::string(digits + 5, 5) + "-" + std::string(digits + 10, 5);
+    }
+
+    // True where the text is not groups of five alphabet characters joined by '-', with the start
+    // and end indexes of the first faulty group.
+    bool FormatError(const char16_t* text, int& start, int& end)
+    {
+        std::u16string s = text ? text : u"";
+        start = end = 0;
+        for (size_t groupStart = 0, i = 0; i <= s.size(); ++i)
+        {
+            if (i < s.size() && s[i] != u'-')
+                continue;
+            bool good = i - groupStart == 5;
+            for (size_t j = groupStart; j < i; ++j)
+                good = good && s[j] < 128 && std::strchr(g_codeAlphabet, char(s[j]));
+            if (!good)
+            {
+                start = int(groupStart);
+                end = int(i);
+                return true;
+            }
+            groupStart = i + 1;
+        }
+        return false;
+    }
+
+    int CreateManual(const char* rootName, int type, unsigned schemaVersion, const char16_t* edition,
+        const char16_t* id, unsigned revision, const char16_t* code, int* pH)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        int start, end;
+        int sts = CheckNew(*pH, type);
+        if (sts != Good)
+            return sts;
+        if (FormatError(code, start, end))
+            return BadMachineLockCode;
+        auto doc = NewDocument(rootName, type, schemaVersion, Utf8(edition), Utf8(id), revision, "");
+        AddLock(doc->document_element(), { "Manual", "Code", Utf8(code) });
+        return Store(std::move(doc), pH);
+    }
+
+    // Whether a document's lock holds this machine's value (this machine's code for Manual/Code).
+    bool MatchesThisMachine(const Lock& lock, const std::vector<Lock>& here)
+    {
+        if (lock.category == "Manual" && lock.name == "Code")
+            return lock.value == ManualCode(here);
+        for (const Lock& l : here)
+            if (l.category == lock.category && l.name == lock.name)
+                return l.value == lock.value;
+        return false;
+    }
+
+    // The day number of the root's expiration date; false where it has none.
+    bool ExpirationDay(pugi::xml_node root, long& days)
+    {
+        pugi::xml_node e = root.child("Expiration");
+        DayNumber(e.attribute("Day").as_uint(), e.attribute("Month").as_uint(), e.attribute("Year").as_uint(), days);
+        return e;
+    }
+
+    // No vendor key is installed, so no license passes: the checks run in order, and the first
+    // that fails is named.
+    int Validate(pugi::xml_node root, std::string& why)
+    {
+        long days;
+        if (std::strcmp(root.name(), "License") != 0)
+        {
+            why = "document type: a request is not a license";
+            return InvalidDocumentType;
+        }
+        if (ExpirationDay(root, days) && days < Today())
+        {
+            why = "expiration: the license has expired";
+            return LicenseExpired;
+        }
+        std::vector<Lock> here = MachineLocks();
+        for (const Lock& l : DocumentLocks(root))
+            if (!MatchesThisMachine(l, here))
+            {
+                why = "machine lock: " + l.category + "/" + l.name + " differs from this machine's";
+                return MachineLockInvalid;
+            }
+        if (root.child("Signature").text().empty())
+        {
+            why = "signature: the license is not signed";
+            return LicenseSignatureInvalid;
+        }
+        why = "signature: no vendor key is installed to verify it";
+        return KeyNotInstalled;
+    }
 }
 
 extern "C"
@@ -645,18 +769,218 @@ extern "C"
         *pFullDaysLeft = *pDay = *pMonth = *pYear = 0;
         std::lock_guard<std::recursive_mutex> lock(g_mutex);
         pugi::xml_node root;
+        long days = 0;
         int sts = Find(h, root);
-        pugi::xml_node e = root.child("Expiration");
-        if (sts != Good || !e)
+        if (sts != Good || !ExpirationDay(root, days))
             return sts;
+        pugi::xml_node e = root.child("Expiration");
         *pDay = e.attribute("Day").as_uint();
         *pMonth = e.attribute("Month").as_uint();
         *pYear = e.attribute("Year").as_uint();
-        long days = 0;
-        DayNumber(*pDay, *pMonth, *pYear, days);
         *pExpires = 1;
         *pExpired = days < Today() ? 1 : 0;
         *pFullDaysLeft = days < Today() ? 0 : uint32_t(days - Today());
         return Good;
+    }
+
+    int GenerateManualMachineLockCode(char** pCode)
+    {
+        std::vector<Lock> locks = MachineLocks();
+        *pCode = locks.empty() ? nullptr : Out(ManualCode(locks));
+        return locks.empty() ? CannotAccessHardwareProperties : Good;
+    }
+
+    uint8_t ValidateEncodedStringFormat(const char16_t* text, int* pStart, int* pEnd)
+    {
+        return FormatError(text, *pStart, *pEnd) ? 1 : 0;
+    }
+
+    int CreateManualRequest(int type, uint32_t schemaVersion, const char16_t* edition, const char16_t* id,
+        const char16_t* code, int* pH)
+    {
+        return CreateManual("Request", type, schemaVersion, edition, id, 0, code, pH);
+    }
+
+    int CreateManualLicense(int type, uint32_t schemaVersion, const char16_t* edition, const char16_t* id,
+        uint32_t revision, const char16_t* code, int* pH)
+    {
+        return CreateManual("License", type, schemaVersion, edition, id, revision, code, pH);
+    }
+
+    int CompareRequestWithManualLock(int h, const char16_t* code)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int start, end;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        if (std::strcmp(root.name(), "Request") != 0)
+            return InvalidDocumentType;
+        if (FormatError(code, start, end))
+            return BadMachineLockCode;
+        pugi::xml_node manual = Entry(root, "MachineLock", "Manual", "Code");
+        std::string expected = manual ? manual.attribute("Value").as_string() : ManualCode(DocumentLocks(root));
+        return Utf8(code) == expected ? Good : MachineLockInvalid;
+    }
+
+    int SignManualLicense(int h, const char16_t* signature)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int start, end;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        if (std::strcmp(root.name(), "License") != 0)
+            return InvalidDocumentType;
+        if (FormatError(signature, start, end))
+            return InvalidFormat;
+        Child(root, "Signature").text().set(Utf8(signature).c_str());
+        return Good;
+    }
+
+    int GetLicenseSignature(int h, char** pSignature)
+    {
+        return GetText(h, "Signature", pSignature);
+    }
+
+    int ValidateLicense(int h, char** pExplanation)
+    {
+        *pExplanation = nullptr;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        std::string why;
+        int sts = Find(h, root);
+        if (sts == Good)
+        {
+            sts = Validate(root, why);
+            *pExplanation = Out(why);
+        }
+        return sts;
+    }
+
+    // The license server's stand-in: it is reached, and always refuses.
+    int ValidateWithServer(int h, uint8_t* pContactSucceeded)
+    {
+        *pContactSucceeded = 0;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        if (sts != Good)
+            return sts;
+        *pContactSucceeded = 1;
+        return ServerValidationFailed;
+    }
+
+    int InstallLicense(int h, char** pExplanation, int validatePriorToInstalling)
+    {
+        *pExplanation = nullptr;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        pugi::xml_node root;
+        int sts = Find(h, root);
+        if (sts == Good && validatePriorToInstalling)
+            sts = ValidateLicense(h, pExplanation);
+        if (sts != Good)
+            return sts;
+        std::filesystem::path path = StorePath(root.attribute("LicenseType").as_int(-1));
+        std::error_code error;
+        std::filesystem::create_directories(path.parent_path(), error);
+        return g_docs[h]->save_file(path.c_str()) ? Good : FailedToSaveFile;
+    }
+
+    int OpenInstalledLicense(int type, int* pH, char** pExplanation)
+    {
+        std::filesystem::path path = StorePath(type);
+        if (std::filesystem::exists(path))
+            return Open(true, path.string(), pH, pExplanation);
+        *pExplanation = Out("no license of type " + std::to_string(type) + " is installed");
+        return LicenseNotFound;
+    }
+
+    int DeleteLicense(int type)
+    {
+        std::error_code error;
+        return std::filesystem::remove(StorePath(type), error) ? Good : LicenseNotFound;
+    }
+
+    int DeleteLicenseFile(const char16_t* path)
+    {
+        std::error_code error;
+        return std::filesystem::remove(Utf8(path), error) ? Good : BadLicensePath;
+    }
+
+    int CreateLicenseEnumerator(int* pH)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        *pH = g_nextHandle++;
+        g_enumerators[*pH] = 0;
+        return Good;
+    }
+
+    void FreeLicenseEnumerator(int* pH)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        g_enumerators.erase(*pH);
+        *pH = 0;
+    }
+
+    int GetInstalledLicenseCount(uint32_t* pCount)
+    {
+        *pCount = 0;
+        for (int type = 0; type <= 3; ++type)
+            *pCount += std::filesystem::exists(StorePath(type)) ? 1 : 0;
+        return Good;
+    }
+
+    int GetNextLicense(int h, char** pPath, int* pType)
+    {
+        *pPath = nullptr;
+        *pType = -1;
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        auto it = g_enumerators.find(h);
+        if (it == g_enumerators.end())
+            return h == 0 ? MustBeLoaded : InvalidHandle;
+        while (it->second <= 3)
+        {
+            int type = it->second++;
+            if (std::filesystem::exists(StorePath(type)))
+            {
+                *pPath = Out(StorePath(type).string());
+                *pType = type;
+                return Good;
+            }
+        }
+        return LicenseNotFound;
+    }
+
+    int ResetLicenseEnumerator(int h)
+    {
+        std::lock_guard<std::recursive_mutex> lock(g_mutex);
+        auto it = g_enumerators.find(h);
+        if (it == g_enumerators.end())
+            return h == 0 ? MustBeLoaded : InvalidHandle;
+        it->second = 0;
+        return Good;
+    }
+
+    // Compares the two licenses with their UserNotes left out.
+    int CompareLicenses(const char16_t* serverXml, const char16_t* clientXml)
+    {
+        const char16_t* texts[] = { serverXml, clientXml };
+        std::string raw[2];
+        for (int i = 0; i < 2; ++i)
+        {
+            pugi::xml_document doc;
+            if (!doc.load_string(Utf8(texts[i]).c_str()))
+                return InvalidFormat;
+            while (doc.document_element().remove_child("UserNotes"))
+            {
+            }
+            std::ostringstream text;
+            doc.save(text, "", pugi::format_raw);
+            raw[i] = text.str();
+        }
+        return raw[0] == raw[1] ? Good : LicenseContentMismatch;
     }
 }
