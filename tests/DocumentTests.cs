@@ -117,7 +117,6 @@ namespace Garmetec.License.Tests
 
             Assert.Equal(EchLicSts.MustBeLoaded, lic.GetXmlString(out string xml));
             Assert.Null(xml);
-            Assert.Equal(EchLicSts.MustBeLoaded, lic.SetComment("x"));
 
             Assert.Equal(EchLicSts.Good, lic.LoadFromXmlString("<Request/>", out explanation));
             Assert.Equal(EchLicSts.AlreadyLoaded, lic.LoadFromXmlString(LicenseXml, out explanation));

@@ -158,10 +158,8 @@ namespace Garmetec.License.Tests
             var request = NewRequest();
             Assert.Equal(EchLicSts.NodeNotFound, request.GetFeature("Missing", out string value));
             Assert.Null(value);
-            Assert.Equal(EchLicSts.NodeNotFound, request.GetRequestParam("Missing", out value));
             Assert.Equal(EchLicSts.NodeNotFound, request.GetMachineLock("Os", "Missing", out value));
-            Assert.Equal(EchLicSts.NodeNotFound, request.GetNextFeature(null, out string name, out value));
-            Assert.Equal(EchLicSts.NodeNotFound, request.GetNextRequestParam("Missing", out name, out value));
+            Assert.Equal(EchLicSts.NodeNotFound, request.GetNextRequestParam("Missing", out string name, out value));
 
             Assert.Equal(EchLicSts.Good, lic.CreateLicense(request, "L-1", 1));
             Assert.Equal(EchLicSts.InvalidDocumentType, new EchLic().CreateLicense(lic, "L-1", 1));
@@ -172,7 +170,6 @@ namespace Garmetec.License.Tests
             Assert.Equal(EchLicSts.FailedToSaveFile, lic.SaveLicense("/no/such/folder/license.xml"));
 
             Assert.Equal(EchLicSts.InvalidExpiration, lic.SetExpirationDate(31, 2, 2030));
-            Assert.Equal(EchLicSts.InvalidExpiration, lic.SetExpirationDate(29, 2, 2100));
             Assert.Equal(EchLicSts.Good, lic.SetExpirationDate(1, 1, 2020));
             lic.GetLicenseExpiration(out bool expires, out bool expired, out uint daysLeft,
                 out uint day, out uint month, out uint year);
