@@ -86,7 +86,7 @@ namespace Garmetec.License.Tests
             expired.SetExpirationDate(1, 1, 2020);
             Assert.Equal(EchLicSts.LicenseExpired, expired.ValidateLicense(out explanation));
             Assert.StartsWith("expiration", explanation);
-            expired.SetExpirationDateInDays(1);
+            expired.SetExpirationDateInDays(0);
             Assert.Equal(EchLicSts.MachineLockInvalid, expired.ValidateLicense(out explanation));
             Assert.Contains("Os/MachineId", explanation);
 

@@ -142,6 +142,10 @@ namespace Garmetec.License.Tests
             Assert.Equal((true, false, 10u), (expires, expired, daysLeft));
             Assert.Equal(((uint)date.Day, (uint)date.Month, (uint)date.Year), (day, month, year));
 
+            lic.SetExpirationDateInDays(0);
+            lic.GetLicenseExpiration(out expires, out expired, out daysLeft, out day, out month, out year);
+            Assert.Equal((true, false, 0u), (expires, expired, daysLeft));
+
             Assert.Equal(EchLicSts.Good, lic.SetExpirationDate(29, 2, 2400));
             lic.GetLicenseExpiration(out expires, out expired, out daysLeft, out day, out month, out year);
             Assert.Equal((uint)(new DateTime(2400, 2, 29) - DateTime.UtcNow.Date).TotalDays, daysLeft);
