@@ -587,7 +587,7 @@ extern "C"
         pugi::xml_node root;
         int sts = Find(h, root);
         if (sts == Good)
-            root.attribute("SchemaVersion").set_value(version);
+            SetAttribute(root, "SchemaVersion", std::to_string(version));
         return sts;
     }
 

@@ -60,6 +60,9 @@ namespace Garmetec.License.Tests
             var request = Load("<Request/>");
             Assert.Equal(EchLicSts.Good, request.GetDocumentType(out documentType));
             Assert.Equal(DocumentType.Request, documentType);
+            Assert.Equal(EchLicSts.Good, request.OverrideDocumentSchemaVersion(2));
+            request.GetDocumentSchemaVersion(out schemaVersion);
+            Assert.Equal(2u, schemaVersion);
         }
 
         [Fact]
