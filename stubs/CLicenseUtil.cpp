@@ -769,17 +769,18 @@ extern "C"
         *pFullDaysLeft = *pDay = *pMonth = *pYear = 0;
         std::lock_guard<std::recursive_mutex> lock(g_mutex);
         pugi::xml_node root;
-        long days = 0;
         int sts = Find(h, root);
-        if (sts != Good || !ExpirationDay(root, days))
-            return sts;
         pugi::xml_node e = root.child("Expiration");
+        if (sts != Good || !e)
+            return sts;
         *pDay = e.attribute("Day").as_uint();
         *pMonth = e.attribute("Month").as_uint();
         *pYear = e.attribute("Year").as_uint();
+        long days = 0, today = Today();
+        DayNumber(*pDay, *pMonth, *pYear, days);
         *pExpires = 1;
-        *pExpired = days < Today() ? 1 : 0;
-        *pFullDaysLeft = days < Today() ? 0 : uint32_t(days - Today());
+        *pExpired = days < today ? 1 : 0;
+        *pFullDaysLeft = days < today ? 0 : uint32_t(days - today);
         return Good;
     }
 
