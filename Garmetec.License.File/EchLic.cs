@@ -8,7 +8,7 @@ namespace Garmetec.License.File
     /// method passes that handle to the native library, so one instance works on one document at a
     /// time.
     /// </summary>
-    public class EchLic : object
+    public class EchLic
     {
         /// <summary>
         /// Zero means no document is open. Open, load and create calls pass this by ref so the
@@ -342,8 +342,7 @@ namespace Garmetec.License.File
         /// </summary>
         public EchLicSts CreateLicense(EchLic request, string licenseId, uint revision)
         {
-            EchLicSts rStatus = LicInterop.CreateLicense(request.m_hLic, licenseId, revision, ref m_hLic);
-            return rStatus;
+            return LicInterop.CreateLicense(request.m_hLic, licenseId, revision, ref m_hLic);
         }
 
         public EchLicSts GetMachineLock(String lockCategory, String lockName, out String value)

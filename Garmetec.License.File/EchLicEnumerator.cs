@@ -7,7 +7,7 @@ namespace Garmetec.License.File
     /// Wraps a native enumerator over the licenses installed on the machine. The handle is created
     /// in the constructor and freed only in the finalizer.
     /// </summary>
-    public class EchLicEnumerator : object
+    public class EchLicEnumerator
     {
         private int m_hEnumerator;
 
@@ -26,8 +26,7 @@ namespace Garmetec.License.File
 
         public static EchLicSts GetInstalledLicenseCount(out uint licenseCount)
         {
-            EchLicSts rStatus = EchLicEnumeratorInterop.GetInstalledLicenseCount(out licenseCount);
-            return rStatus;
+            return EchLicEnumeratorInterop.GetInstalledLicenseCount(out licenseCount);
         }
 
         /// <summary>
