@@ -13,10 +13,10 @@ namespace Garmetec.License.File.Interop
         /// The native side writes the new enumerator handle through this ref argument.
         /// </summary>
         [DllImport("CLicenseUtil.dll", EntryPoint="CreateLicenseEnumerator", CallingConvention=CallingConvention.Cdecl)]
-        public static extern EchLicSts Create(ref int pHIteratorn);
+        public static extern EchLicSts Create(ref int pHIterator);
 
         [DllImport("CLicenseUtil.dll", EntryPoint="FreeLicenseEnumerator", CallingConvention=CallingConvention.Cdecl)]
-        public static extern void Free(ref int pHIteratorn);
+        public static extern void Free(ref int pHIterator);
 
         [DllImport("CLicenseUtil.dll", EntryPoint="GetInstalledLicenseCount", CallingConvention=CallingConvention.Cdecl)]
         public static extern EchLicSts GetInstalledLicenseCount(out uint licenseCount);

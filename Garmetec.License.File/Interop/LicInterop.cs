@@ -13,12 +13,12 @@ namespace Garmetec.License.File.Interop
 
         /// <summary>
         /// Every out IntPtr string in this class is returned as a raw pointer, not a marshalled
-        /// string. The caller copies it, for example with Marshal.PtrToStringUni, and then releases
+        /// string. The caller copies it, for example with Marshal.PtrToStringAuto, and then releases
         /// it here. Passing by ref lets the native side write back into the caller's pointer
         /// variable.
         /// </summary>
         [DllImport("CLicenseUtil.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void FreeLicenseString(ref IntPtr pSzXmlString);
+        public static extern void FreeLicenseString(ref IntPtr pSzString);
 
         #endregion
 
